@@ -132,9 +132,9 @@ namespace UnityEngine {
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo) {
 			hitInfo = new RaycastHit();
 			float nearest = float.MaxValue;
+			var inverse = System.Numerics.Vector3.One / ray.direction.n;
 			foreach (Collider c in Engine.Components<Collider>()) {
 				Vector3 half = c.transform.lossyScale * 0.5f;
-				var inverse = System.Numerics.Vector3.One / ray.direction.n;
 				var t1 = (c.transform.position - half - ray.origin).n * inverse;
 				var t2 = (c.transform.position + half - ray.origin).n * inverse;
 				var near = System.Numerics.Vector3.Min(t1, t2);
