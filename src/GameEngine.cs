@@ -189,7 +189,8 @@ public class GameEngine : MonoBehaviour {
 				int _timeSec = (int)elapsed;
 				int _timeMin = _timeSec/60;
 				_timeSec = _timeSec % 60;
-				if (_timeMin<10 && _timeSec<10) {
+				if (timerText==null) {
+				}else if (_timeMin<10 && _timeSec<10) {
 					timerText.text="0"+_timeMin+":0"+_timeSec;
 				}else if (_timeMin<10) {
 					timerText.text="0"+_timeMin+":"+_timeSec;
@@ -211,10 +212,10 @@ public class GameEngine : MonoBehaviour {
 				// 3" as set in LoadReplay.
 				if (debugText!=null && hit.transform.parent!=null) {
 					debugText.text=hit.transform.parent.gameObject.name;
-				}else {
+				}else if (debugText!=null) {
 					debugText.text=string.Empty;
 				}
-			}else {
+			}else if (debugText!=null) {
 				debugText.text=string.Empty;
 			}
 		}
@@ -255,7 +256,7 @@ public class GameEngine : MonoBehaviour {
 	}
 	
 	private void LoadReplay(string replay) {
-		 XmlTextReader reader = new XmlTextReader(replay);
+		 using XmlTextReader reader = new XmlTextReader(replay);
 		 // With no resolver set, external entities and DTDs are not fetched while the file is
 		 // read.
 		 reader.XmlResolver = null;

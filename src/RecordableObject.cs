@@ -14,6 +14,7 @@ public class RecordableObject : MonoBehaviour
     public ArrayList events;
     Quaternion initialRotation;
     private Shoot shootComp;
+    private float timeLastFire = -1;
 
     void Start()
     {
@@ -106,14 +107,8 @@ public class RecordableObject : MonoBehaviour
                     }
                 }
 
-                // Firing only when the keyframe instant changes keeps one SHOOT keyframe from
-                // firing every frame it stays current.
-                float timeLastFire = -1;
-                if (index > 0 && currentEvent != null)
-                {
-                    timeLastFire = currentEvent.instant;
-                }
-
+                // Remembering the instant of the last shot keeps one SHOOT keyframe from firing
+                // every frame it stays current.
                 currentEvent = (CEvent)events[index];
                 if (currentEvent.action == 1)
                 { // SHOOT
@@ -133,7 +128,10 @@ public class RecordableObject : MonoBehaviour
                             dir.Normalize();
                             transform.rotation = initialRotation * Quaternion.FromToRotation(Vector3.forward, dir);
                             if (!GameEngine.pause && currentEvent.instant != timeLastFire && shootComp != null)
+                            {
                                 shootComp.shoot(target.transform.position);
+                                timeLastFire = currentEvent.instant;
+                            }
                         }
                     }
                 }
@@ -173,5 +171,6 @@ public class RecordableObject : MonoBehaviour
     public void reset()
     {
         elapsed = 0;
+        timeLastFire = -1;
     }
 }

@@ -9,11 +9,15 @@ using System.Linq;
 using Xunit;
 
 public class ViewerTests {
-	static string[] Run(string replayPath, params string[] commands) {
+	static Process Start(string replayPath) {
 		var info = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
 		foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Player.dll"), "-replay", replayPath })
 			info.ArgumentList.Add(arg);
-		using (Process player = Process.Start(info)) {
+		return Process.Start(info);
+	}
+
+	static string[] Run(string replayPath, params string[] commands) {
+		using (Process player = Start(replayPath)) {
 			player.StandardInput.Write(string.Join("\n", commands) + "\n");
 			player.StandardInput.Close();
 			player.StandardError.ReadToEndAsync();
@@ -100,6 +104,16 @@ public class ViewerTests {
 			Assert.Contains("Unit 1 at (10.0, 0.0, -50.0)", screens[i]);
 			Assert.Single(screens[i].Split('\n'), l => l.StartsWith("Unit 1"));
 		}
+		// Each load closes the file again.
+		string file = Replay("", Walker);
+		using (Process player = Start(file)) {
+			player.StandardInput.Write("Y\nY\n");
+			player.StandardInput.Flush();
+			for (int blank = 0; blank < 3; )
+				if (player.StandardOutput.ReadLine() == "") blank++;
+			Assert.DoesNotContain(Directory.GetFiles("/proc/" + player.Id + "/fd"), fd => new FileInfo(fd).LinkTarget == file);
+			player.StandardInput.Close();
+		}
 	}
 
 	[Fact]
@@ -130,6 +144,10 @@ public class ViewerTests {
 		Assert.InRange(z, -85f, -60f);
 		Assert.Contains(shot, screens[4]);
 		Assert.DoesNotContain("Shot", screens[6]);
+		// A shooting first keyframe fires once, not every frame.
+		defense = "<d id=\"1\" type=\"1\" radio=\"1\" range=\"50\">" + Key("0", "50", "90", "action=\"1\" arg=\"1\"") + Key("20", "50", "90") + "</d>";
+		screens = Run(Replay(defense, Unit(Key("0", "50", "50") + Key("20", "50", "50"))), "P", "wait 0.5");
+		Assert.Single(screens[2].Split('\n'), l => l.StartsWith("Shot(Clone)"));
 	}
 
 	[Fact]
