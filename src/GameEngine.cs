@@ -204,7 +204,6 @@ public class GameEngine : MonoBehaviour {
 		
 		if (Input.GetMouseButtonDown(0)) {
 			RaycastHit hit;
-			hit = new RaycastHit();
 			bool isHit = Physics.Raycast (Camera.main.ScreenPointToRay (Input.mousePosition), out hit);
 	        if (isHit) {
 				Debug.Log("Hit "+hit.transform.gameObject.name);

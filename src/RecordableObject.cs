@@ -71,12 +71,10 @@ public class RecordableObject : MonoBehaviour
             {
                 if (shootComp != null)
                 {
-                    Vector3 position = transform.position;
-                    if (position.y >= 0)
+                    if (transform.position.y >= 0)
                         shootComp.explode();
                 }
-                Vector3 pos = new Vector3(GameEngine.mapWidth / 2.0f, -50.0f, -GameEngine.mapHeight / 2.0f);
-                transform.position = pos;
+                transform.position = new Vector3(GameEngine.mapWidth / 2.0f, -50.0f, -GameEngine.mapHeight / 2.0f);
             }
             else
             {

@@ -42,7 +42,7 @@ public class ViewerTests {
 	// A unit going from (10, 50) at 0 s to (30, 50) at 10 s.
 	static readonly string Walker = Unit(Key("0", "10", "50") + Key("10", "30", "50"));
 
-	// Jobs
+	// Each use of the viewer, from the start
 
 	[Fact]
 	public void LoadsTheSampleReplay() {
@@ -168,7 +168,7 @@ public class ViewerTests {
 		Assert.Contains("Camera: (0.0, 80.0, -60.0)", screens[7]);
 	}
 
-	// Rules the jobs rest on
+	// The rules that playback rests on
 
 	[Fact]
 	public void NumbersUseACommaAndADotReadsZero() {
